@@ -91,7 +91,7 @@ namespace OpenGLCanvas2DProps.Components
                 return null;
             }
 
-            foreach (var node in Nodes.Reverse())
+            foreach (var node in Nodes.AsEnumerable().Reverse())
             {
                 bool result = node.IsValid && node.HitTest(location);
                 if (result)

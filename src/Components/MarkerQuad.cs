@@ -123,7 +123,7 @@ namespace OpenGLCanvas2DProps.Components
         public float VectorWidth { get; set; }
 
         /// <summary>
-        /// Filled mode draws marker templates plus the quad fill. Outline mode draws the full
+        /// Fill mode draws marker templates plus the quad fill. Outline mode draws the full
         /// markers after the edges. Any other value draws only the edges, vectors and labels.
         /// </summary>
         public QuadDisplayType Mode { get; set; }
@@ -245,7 +245,7 @@ namespace OpenGLCanvas2DProps.Components
                 renderService.RenderOrthoQuad(center, renderingSettings.TemplateOrientation, TemplateSize, Color.FromArgb(100, TemplateColor));
             }
 
-            if (Mode == QuadDisplayType.Filled)
+            if (Mode == QuadDisplayType.Fill)
             {
                 foreach (NamedMarker marker in _markers)
                 {
