@@ -22,20 +22,21 @@ namespace OpenGLCanvas2DProps.Tests
         }
 
         [Fact]
-        public void DraggingAnEndMarkerMovesItAndClickSelectsTheLine()
+        public void DraggingEndMarkersMovesThemAndClickSelectsTheLine()
         {
             var selections = new List<LineSelectedEventArgs>();
             _overlay.LineSelected += (sender, e) => selections.Add(e);
             _canvas.PaintToBitmap();
 
             _canvas.Drag(MouseButtons.Left, new Point(300, 100), new Point(300, 140));
+            _canvas.Drag(MouseButtons.Left, new Point(100, 100), new Point(110, 90));
 
-            LineChangedEventArgs moved = Assert.Single(_moves);
-            Assert.Equal(0, moved.LineId);
-            Assert.Equal(new PointF(100, 100), moved.StartMarkerPosition);
-            Assert.Equal(new PointF(300, 140), moved.EndMarkerPosition);
-            Assert.Equal(1, moved.DraggedRelativePosition);
-            Assert.Equal(0, Assert.Single(selections).LineId);
+            Assert.Equal(0, _moves[0].LineId);
+            Assert.Equal(new PointF(100, 100), _moves[0].StartMarkerPosition);
+            Assert.Equal(new PointF(300, 140), _moves[0].EndMarkerPosition);
+            Assert.Equal(new PointF(110, 90), _moves[1].StartMarkerPosition);
+            Assert.Equal(new[] { 1f, 0f }, _moves.ConvertAll(moved => moved.DraggedRelativePosition));
+            Assert.Equal(new[] { 0, 0 }, selections.ConvertAll(selected => selected.LineId));
         }
 
         [Fact]
