@@ -72,12 +72,12 @@ namespace OpenGLCanvas2DLib
 
         public void RenderTextWithBackground(Font font, string text, PointF topLeft, Color color, SizeF textSize)
         {
-            DrawText(font, text, topLeft, color, TextBackgroundColor);
+            DrawText(font, text, topLeft, color, TextBackgroundColor, textSize);
         }
 
         public void RenderCenteredHudText(Font font, string text, PointF center, Color color, SizeF textSize)
         {
-            DrawText(font, text, new PointF(center.X - textSize.Width * _pixelSize * 0.5f, center.Y - textSize.Height * _pixelSize * 0.5f), color, Color.Empty);
+            DrawText(font, text, new PointF(center.X - textSize.Width * _pixelSize * 0.5f, center.Y - textSize.Height * _pixelSize * 0.5f), color, Color.Empty, textSize);
         }
 
         #endregion
@@ -263,7 +263,7 @@ namespace OpenGLCanvas2DLib
             }
         }
 
-        private void DrawText(Font font, string text, PointF topLeft, Color color, Color background)
+        private void DrawText(Font font, string text, PointF topLeft, Color color, Color background, SizeF textSize)
         {
             GraphicsState state = _graphics.Save();
             _graphics.TranslateTransform(topLeft.X, topLeft.Y);
@@ -271,7 +271,7 @@ namespace OpenGLCanvas2DLib
             using (var backgroundBrush = new SolidBrush(Fade(background)))
             using (var textBrush = new SolidBrush(Fade(color)))
             {
-                _graphics.FillRectangle(backgroundBrush, new RectangleF(PointF.Empty, GetTextSize(font, text)));
+                _graphics.FillRectangle(backgroundBrush, new RectangleF(PointF.Empty, textSize));
                 _graphics.DrawString(text, font, textBrush, 0f, 0f);
             }
             _graphics.Restore(state);
