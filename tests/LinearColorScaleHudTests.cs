@@ -48,6 +48,22 @@ namespace OpenGLCanvas2DProps.Tests
             Assert.Equal(8.628f, changes[1].MaxValue, 3); // 8 + (1.01^10 - 1) * 6, rounded up
         }
 
+        [Fact]
+        public void TheMaxLabelIsDrawnAtTheMaxEndOfA256EntryScale()
+        {
+            var canvas = new TestCanvas { Size = new Size(673, 120) }; // picks a label step of 254 / 12
+            var hud = new LinearColorScaleHud(canvas, true) { MinValue = 0, MaxValue = 254 };
+            using (var scale = new CountedRef<ManagedTexture>(new ManagedTexture(256, 1)))
+            {
+                hud.ColorScaleTexture = scale;
+            }
+
+            Rectangle labels = canvas.PaintToBitmap().BoundsOf(ColorScaleHudBase.DefaultLabelColor);
+
+            // "0.000" is centred on the min end, the wider "254.000" as far right on the max end
+            Assert.True(labels.Right - hud.Position.X > hud.Position.X - labels.Left);
+        }
+
         [Theory]
         [InlineData(false, 10, 0)]
         [InlineData(true, 0, -10)]

@@ -319,7 +319,7 @@ namespace OpenGLCanvas2DProps.HUDs
 				var labelRightX = Position.X + HorizontalOffsetSigned + scaleHalfSize.Width + 4;
 				var putLabelsOnTheRight = HorizontalOffsetSigned > 0;
 
-				for (float divider = 0; divider <= NumColors; divider += _labelStep)
+				for (float divider = 0; Math.Round(divider) <= NumColors; divider += _labelStep)
 				{
 					var labelOffsetY = (float)Math.Round(divider) * labelOffset;
 					var scaleOffsetRatioY = labelOffsetY / scaleSize.Height;
@@ -337,7 +337,7 @@ namespace OpenGLCanvas2DProps.HUDs
 				var labelBottomY = Position.Y + scaleHalfSize.Height + _backgroundSize.Height * 0.5f - 2f;
 				var labelPosOnTope = true;
 
-				for (float divider = 0; divider <= NumColors; divider += _labelStep)
+				for (float divider = 0; Math.Round(divider) <= NumColors; divider += _labelStep)
 				{
 					var labelOffsetX = (float)Math.Round(divider) * labelOffset;
 					var scaleOffsetRatioX = labelOffsetX / scaleSize.Width;
