@@ -84,6 +84,7 @@ namespace OpenGLCanvas2DProps.Tests
         [InlineData(HitResult.EdgeTop, 0, -50, 0, -60, false, 0, 0, -5, 100, 110)]
         [InlineData(HitResult.EdgeBottom, 0, 50, 0, 70, false, 0, 0, 10, 100, 120)]
         [InlineData(HitResult.EdgeLeft, -50, 0, -40, 0, false, 0, 5, 0, 90, 100)]
+        [InlineData(HitResult.EdgeLeft, -50, 0, 60, 0, false, 0, 47.5f, 0, 5, 100)]
         [InlineData(HitResult.EdgeRight, 50, 0, 80, 0, false, 0, 15, 0, 130, 100)]
         [InlineData(HitResult.EdgeTop | HitResult.EdgeLeft, -50, -50, -60, -40, false, 0, -5, 5, 110, 90)]
         [InlineData(HitResult.EdgeTop, 0, -50, 0, -60, true, 0, 0, 0, 100, 120)]

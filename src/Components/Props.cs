@@ -474,6 +474,7 @@ namespace OpenGLCanvas2DProps.Components
                 float changeY = oldLocation.Y - newLocation.Y;
                 if (!symmetricHeight)
                 {
+                    changeY = Math.Max(changeY, Math.Max(5.0f, minHeight) - Height);
                     Height = Math.Max(Math.Max(Height + changeY, 5.0f), minHeight);
                     Position = new PointF(Position.X, Position.Y - (Height == 0 ? changeY : changeY / 2.0f));
                 }
@@ -487,6 +488,7 @@ namespace OpenGLCanvas2DProps.Components
                 float changeY = oldLocation.Y - newLocation.Y;
                 if (!symmetricHeight)
                 {
+                    changeY = Math.Min(changeY, Height - Math.Max(5.0f, minHeight));
                     Height = Math.Max(Math.Max(Height - changeY, 5.0f), minHeight);
                     Position = new PointF(Position.X, Position.Y - (Height == 0.0f ? changeY : changeY / 2.0f));
                 }
@@ -502,6 +504,7 @@ namespace OpenGLCanvas2DProps.Components
                 float changeX = oldLocation.X - newLocation.X;
                 if (!symmetricWidth)
                 {
+                    changeX = Math.Max(changeX, Math.Max(5.0f, minWidth) - Width);
                     Width = Math.Max(Math.Max(Width + changeX, 5.0f), minWidth);
                     Position = new PointF(Position.X - (Width == 0 ? changeX : changeX / 2.0f), Position.Y);
                 }
@@ -515,6 +518,7 @@ namespace OpenGLCanvas2DProps.Components
                 float changeX = oldLocation.X - newLocation.X;
                 if (!symmetricWidth)
                 {
+                    changeX = Math.Min(changeX, Width - Math.Max(5.0f, minWidth));
                     Width = Math.Max(Math.Max(Width - changeX, 5.0f), minWidth);
                     Position = new PointF(Position.X - (Width == 0.0f ? changeX : changeX / 2.0f), Position.Y);
                 }
