@@ -43,6 +43,18 @@ namespace OpenGLCanvas2DProps.Tests
         }
 
         [Fact]
+        public void LimitersOnEveryLineIncludingTheAxesStillRender()
+        {
+            int[] everyLine = { 0, 1, 2 };
+            _overlay.SetData(_points, 1, 1, everyLine, everyLine, new int[0], new int[0], _coordinates, _coordinates, true);
+
+            Bitmap painted = _canvas.PaintToBitmap();
+
+            Assert.Equal(_overlay.PrimaryColor.ToArgb(), painted.GetPixel(100, 150).ToArgb());
+            Assert.Equal(_overlay.LimiterColor.ToArgb(), painted.GetPixel(100, 250).ToArgb());
+        }
+
+        [Fact]
         public void SkipIndicesLeaveTheLinksToTheirPointsOut()
         {
             _points[0, 1] = new PointF(150, 20);

@@ -262,7 +262,7 @@ namespace OpenGLCanvas2DProps.Overlays
             int dimY = indexMap.GetLength(0);
             int primaryCount = 2 * (dimX - 1 + dimY - 1);
             int limiterCount = 2 * (yLimiterIndices.Length * (dimX - 1) + xLimiterIndices.Length * (dimY - 1));
-            int secondaryCount = 2 * ((dimX - 1) * dimY + (dimY - 1) * dimX) - primaryCount - limiterCount;
+            int secondaryCount = Math.Max(0, 2 * ((dimX - 1) * dimY + (dimY - 1) * dimX) - primaryCount - limiterCount);
             List<uint> primaryIndices = new List<uint>(primaryCount);
             List<uint> secondaryIndices = new List<uint>(secondaryCount);
             List<uint> limiterIndices = new List<uint>(limiterCount);
