@@ -501,7 +501,7 @@ namespace OpenGLCanvas2DProps.Components
                 }
             }
             // Otherwise we test each line segment
-            foreach (MarkerLine line in LineSegments)
+            foreach (MarkerLine line in ExtraLineSegments.Concat(LineSegments))
             {
                 // Each segment runs its own HitTest, which returns early through its no-divider
                 // branch.
