@@ -86,7 +86,7 @@ namespace OpenGLCanvas2DProps.Components
                     float oldTransparency = renderService.Transparency;
                     renderService.Transparency = oldTransparency + (1.0f - oldTransparency) * 0.5f;
 
-                    PointF newPosition = new PointF(this.Position.X - this.Vector.X, this.Position.Y - this.Vector.Y);
+                    PointF newPosition = new PointF(this.Position.X - vector.X, this.Position.Y - vector.Y);
 
                     renderService.SetCurrentLayer(LayerType.Additional_2);
                     renderService.RenderGradientCross(newPosition, renderingSettings.XAxisOrientation, renderingSettings.YAxisOrientation, this.MarkerColor, this.ActualSize, this.ActualWidth);
