@@ -521,13 +521,13 @@ namespace OpenGLCanvas2DProps.HUDs
 					{
 						MinValue += valueOffset * valueRange;
 						MinValue = Math.Min(MinValue, MaxValue);
-						MinValue = (float)Math.Floor(Math.Abs(MinValue) * 1000) * 0.001f * Math.Sign(MinValue);
+						MinValue = (float)Math.Floor(MinValue * 1000) * 0.001f;
 					}
 					else
 					{
 						MaxValue += valueOffset * valueRange;
 						MaxValue = Math.Max(MinValue, MaxValue);
-						MaxValue = (float)Math.Ceiling(Math.Abs(MaxValue) * 1000) * 0.001f * Math.Sign(MaxValue);
+						MaxValue = (float)Math.Ceiling(MaxValue * 1000) * 0.001f;
 					}
 					_lastPoint = e.Location;
 					_minMaxModified = true;
