@@ -212,10 +212,10 @@ namespace OpenGLCanvas2DProps.Overlays
 
         private void UpdateOverlayMetrics()
         {
-            var minX = 0.0f;
-            var maxX = 0.0f;
-            var minY = 0.0f;
-            var maxY = 0.0f;
+            var minX = float.MaxValue;
+            var maxX = float.MinValue;
+            var minY = float.MaxValue;
+            var maxY = float.MinValue;
             foreach (var imageGrid in _imageDataArray)
             {
                 if (imageGrid.Positions != null)
