@@ -107,7 +107,7 @@ namespace OpenGLCanvas2DProps.HUDs
 
 		protected override void Destroy()
 		{
-			// nothing to destroy, just font that is being garbage collected
+			_textFont.Dispose();
 		}
 
 		#endregion
