@@ -229,8 +229,8 @@ namespace OpenGLCanvas2DProps.Overlays
                     }
                 }
             }
-            TopLeft = new PointF(minX, minY);
-            OverlaySize = new SizeF(maxX - minX, maxY - minY);
+            TopLeft = minX <= maxX ? new PointF(minX, minY) : PointF.Empty;
+            OverlaySize = minX <= maxX ? new SizeF(maxX - minX, maxY - minY) : SizeF.Empty;
         }
 
         private void RemoveImageTextureIfAny(int index)
