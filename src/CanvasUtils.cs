@@ -17,10 +17,10 @@ namespace OpenGLCanvas2DProps
             float invertKey = 1.0f - key;
             
             return Color.FromArgb(
-                (int)((float)colorFirst.A * invertKey + (float)colorSecond.A * key),
-                (int)((float)colorFirst.R * invertKey + (float)colorSecond.R * key),
-                (int)((float)colorFirst.G * invertKey + (float)colorSecond.G * key),
-                (int)((float)colorFirst.B * invertKey + (float)colorSecond.B * key));
+                (int)(colorFirst.A * invertKey + colorSecond.A * key),
+                (int)(colorFirst.R * invertKey + colorSecond.R * key),
+                (int)(colorFirst.G * invertKey + colorSecond.G * key),
+                (int)(colorFirst.B * invertKey + colorSecond.B * key));
         }
 
         /// <summary>

@@ -142,7 +142,7 @@ namespace OpenGLCanvas2DProps.Components
                 renderLocation = new PointF((DividingLine.StartMarker.Position.X + DividingLine.EndMarker.Position.X) / 2, (DividingLine.StartMarker.Position.Y + DividingLine.EndMarker.Position.Y) / 2);
             }
 
-            var textSize = ((GLRenderingServiceBase)renderService).GetTextSize(DefaultFontType, Name);
+            var textSize = renderService.GetTextSize(DefaultFontType, Name);
             var textPosition = renderService.PositionTextWithPointAsCenter(renderingSettings, renderLocation, textSize);
             renderService.RenderTextWithBackground(DefaultFontType, Name, textPosition, TextColor, textSize);
         }

@@ -321,7 +321,7 @@ namespace OpenGLCanvas2DProps.Components
                     springVector *= ActualSpringWidth;
                     // With NumberOfPeaks = 2, segments are 0.5 long and the half step is 0.25. The
                     // path runs start, 0.25 + v, 0.75 - v, end, and the loop stops at 1.25.
-                    float springSegmentRelLength = 1f / (float)NumberOfPeaks;
+                    float springSegmentRelLength = 1f / NumberOfPeaks;
                     float halfSpringRelLength = springSegmentRelLength / 2f;
 
                     PointF firstStop = GetLinePoint(halfSpringRelLength);

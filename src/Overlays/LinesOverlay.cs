@@ -196,7 +196,7 @@ namespace OpenGLCanvas2DProps.Overlays
         protected override void OnMouseUp(object sender, CanvasMouseEventArgs e)
         {
             // release selection
-            if (UserInteractive.SelectionLock == (object)this)
+            if (UserInteractive.SelectionLock == this)
             {
                 UserInteractive.SelectionLock = null;
             }
@@ -216,7 +216,7 @@ namespace OpenGLCanvas2DProps.Overlays
         protected override void OnMouseClick(object sender, CanvasMouseEventArgs e)
         {
             // only select marker if overlay has selection lock or no selection lock is set
-            if (UserInteractive.SelectionLock != null && UserInteractive.SelectionLock != (object)this) { return; }
+            if (UserInteractive.SelectionLock != null && UserInteractive.SelectionLock != this) { return; }
             // try to get marker component
             var component = _hitComponent ?? GetHitComponentIfAny(e.Location);
             if (component != null)

@@ -102,12 +102,12 @@ namespace OpenGLCanvas2DProps.Overlays
 
                         if (hitRect.DividingLineDir == LineDirection.Vertical)
                         {
-                            pos = (float)System.Math.Min(System.Math.Max(e.X - hitRect.Position.X, -(hitRect.Width * 0.5f)), hitRect.Width * 0.5f);
+                            pos = System.Math.Min(System.Math.Max(e.X - hitRect.Position.X, -(hitRect.Width * 0.5f)), hitRect.Width * 0.5f);
                             hitMarker.Position = new PointF(hitRect.Position.X + pos, hitMarker.Position.Y);
                         }
                         else if (hitRect.DividingLineDir == LineDirection.Horizontal)
                         {
-                            pos = (float)System.Math.Min(System.Math.Max(e.Y - hitRect.Position.Y, -(hitRect.Height * 0.5f)), hitRect.Height * 0.5f);
+                            pos = System.Math.Min(System.Math.Max(e.Y - hitRect.Position.Y, -(hitRect.Height * 0.5f)), hitRect.Height * 0.5f);
                             hitMarker.Position = new PointF(hitMarker.Position.X, hitRect.Position.Y + pos);
                         }
   
@@ -140,8 +140,8 @@ namespace OpenGLCanvas2DProps.Overlays
                     bool horizExpanded = hitRect.DividingLineDir == LineDirection.Horizontal;
                     bool vertExpanded = hitRect.DividingLineDir == LineDirection.Vertical;
 
-                    float horizExp = hitRect.DividingLineDir == LineDirection.Horizontal ? (float)System.Math.Max(System.Math.Abs(hitRect.LineStartMarkerOffset), System.Math.Abs(hitRect.LineEndMarkerOffset)) * 2 : 0;
-                    float vertExp = hitRect.DividingLineDir == LineDirection.Vertical ? (float)System.Math.Max(System.Math.Abs(hitRect.LineStartMarkerOffset), System.Math.Abs(hitRect.LineEndMarkerOffset)) * 2 : 0;
+                    float horizExp = hitRect.DividingLineDir == LineDirection.Horizontal ? System.Math.Max(System.Math.Abs(hitRect.LineStartMarkerOffset), System.Math.Abs(hitRect.LineEndMarkerOffset)) * 2 : 0;
+                    float vertExp = hitRect.DividingLineDir == LineDirection.Vertical ? System.Math.Max(System.Math.Abs(hitRect.LineStartMarkerOffset), System.Math.Abs(hitRect.LineEndMarkerOffset)) * 2 : 0;
 
                     hitRect.ModifyRectangle(this._hitResult, this._hitOffset, this._lastPoint, e.Location, horizExpanded, vertExpanded, horizExp, vertExp);
                     hitRect.RepositionDividingLine();
