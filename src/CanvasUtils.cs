@@ -117,13 +117,11 @@ namespace OpenGLCanvas2DProps
         {
             if (System.Math.Abs(vector1.X) > double.Epsilon || System.Math.Abs(vector1.Y) > double.Epsilon)
             {
-                vector1 = new Vector(vector1.X, vector1.Y);
                 vector1.Normalize();
             }
 
             if (System.Math.Abs(vector2.X) > double.Epsilon || System.Math.Abs(vector2.Y) > double.Epsilon)
             {
-                vector2 = new Vector(vector2.X, vector2.Y);
                 vector2.Normalize();
             }
 

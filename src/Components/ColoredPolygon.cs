@@ -93,8 +93,7 @@ namespace OpenGLCanvas2DProps.Components
 
             foreach (var node in Nodes.AsEnumerable().Reverse())
             {
-                bool result = node.IsValid && node.HitTest(location);
-                if (result)
+                if (node.IsValid && node.HitTest(location))
                 {
                     return node;
                 }
@@ -105,8 +104,7 @@ namespace OpenGLCanvas2DProps.Components
         internal bool HitTest(PointF location)
         {
             var positionData = Nodes.Where(item => item.IsValid).Select(item => item.Position).ToArray();
-            var result = CanvasUtils.PointInPolygonTest(location, positionData);
-            return result;
+            return CanvasUtils.PointInPolygonTest(location, positionData);
         }
     }
 }

@@ -86,8 +86,7 @@ namespace OpenGLCanvas2DProps.Components
                 return;
             }
 
-            var frontLayer = LayerType.Background;
-            renderService.SetCurrentLayer(frontLayer);
+            renderService.SetCurrentLayer(LayerType.Background);
             renderService.RenderOrthoQuad(Position, renderingSettings.TemplateOrientation, TemplateSize,
                 Color.FromArgb(100, TemplateColor));
         }

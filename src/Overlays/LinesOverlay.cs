@@ -100,8 +100,7 @@ namespace OpenGLCanvas2DProps.Overlays
                     {
                         // get width marker line direction and normalize it unless x and y are zero
                         var dir = line.MiddleMarker.WidthLineDirection;
-                        const double secureZero = double.Epsilon;
-                        if (Math.Abs(dir.X) > secureZero || Math.Abs(dir.Y) > secureZero)
+                        if (Math.Abs(dir.X) > double.Epsilon || Math.Abs(dir.Y) > double.Epsilon)
                         {
                             dir.Normalize();
                         }
@@ -167,9 +166,8 @@ namespace OpenGLCanvas2DProps.Overlays
                     OnMarkerMoved(e, _lines.IndexOf(line), markerPosition);
                 }
             }
-            else if (_hitComponent is MarkerLine markerLine)
+            else if (_hitComponent is MarkerLine line)
             {
-                var line = markerLine;
                 if (!line.StartMarker.IsEnabled || !line.EndMarker.IsEnabled || line.DividingMarkers.Any(item => !item.IsEnabled)) { return; }
                 var offsetX = _lastPoint.X - e.X;
                 var offsetY = _lastPoint.Y - e.Y;
