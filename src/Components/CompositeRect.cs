@@ -197,8 +197,8 @@ namespace OpenGLCanvas2DProps.Components
 
             if (DividingLineDir == LineDirection.Vertical)
             {
-                float z = Math.Abs(DividingLine.StartMarker.Position.Y - AnchorMarkers[widthLineId].FirstWidthMarker.Position.Y) / Math.Abs(DividingLine.StartMarker.Position.Y - DividingLine.EndMarker.Position.Y);
-                float border = DividingLine.StartMarker.Position.X - z * (DividingLine.StartMarker.Position.X - DividingLine.EndMarker.Position.X);
+                float relPos = Math.Abs(DividingLine.StartMarker.Position.Y - AnchorMarkers[widthLineId].FirstWidthMarker.Position.Y) / Math.Abs(DividingLine.StartMarker.Position.Y - DividingLine.EndMarker.Position.Y);
+                float border = DividingLine.StartMarker.Position.X - relPos * (DividingLine.StartMarker.Position.X - DividingLine.EndMarker.Position.X);
 
                 if (endPoint.Position.X < border && boundedNewLocation.X >= border)
                 {
@@ -212,8 +212,8 @@ namespace OpenGLCanvas2DProps.Components
             }
             else if (DividingLineDir == LineDirection.Horizontal)
             {
-                float z = Math.Abs(DividingLine.StartMarker.Position.X - AnchorMarkers[widthLineId].FirstWidthMarker.Position.X) / Math.Abs(DividingLine.StartMarker.Position.X - DividingLine.EndMarker.Position.X);
-                float border = DividingLine.StartMarker.Position.Y - z * (DividingLine.StartMarker.Position.Y - DividingLine.EndMarker.Position.Y);
+                float relPos = Math.Abs(DividingLine.StartMarker.Position.X - AnchorMarkers[widthLineId].FirstWidthMarker.Position.X) / Math.Abs(DividingLine.StartMarker.Position.X - DividingLine.EndMarker.Position.X);
+                float border = DividingLine.StartMarker.Position.Y - relPos * (DividingLine.StartMarker.Position.Y - DividingLine.EndMarker.Position.Y);
 
                 if (endPoint.Position.Y < border && boundedNewLocation.Y >= border)
                 {

@@ -287,11 +287,11 @@ namespace OpenGLCanvas2DProps.Components
             // Markers are drawn after the edges in outline mode so they sit on top of the lines.
             if (Mode == QuadDisplayType.Outline)
             {
-                foreach (NamedMarker maker in _markers)
+                foreach (NamedMarker marker in _markers)
                 {
-                    if (maker.IsEnabled)
+                    if (marker.IsEnabled)
                     {
-                        maker.Render(renderingSettings, renderService);
+                        marker.Render(renderingSettings, renderService);
                     }
                 }
             }

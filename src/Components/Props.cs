@@ -363,10 +363,10 @@ namespace OpenGLCanvas2DProps.Components
                 return new float[] { };
 
             List<float> returnPoints = new List<float>(nodesCount * 3);
-            foreach (NodeMarker node3D in nodes)
+            foreach (NodeMarker node in nodes)
             {
-                returnPoints.Add(node3D.Position.X);
-                returnPoints.Add(node3D.Position.Y);
+                returnPoints.Add(node.Position.X);
+                returnPoints.Add(node.Position.Y);
                 returnPoints.Add(depth);
             }
             return returnPoints.ToArray();
@@ -375,9 +375,9 @@ namespace OpenGLCanvas2DProps.Components
         protected static float[] ExtractValuesFromNodes(IList<NodeMarker> nodes)
         {
             List<float> returnValues = new List<float>(nodes.Count);
-            foreach (NodeMarker node3D in nodes)
+            foreach (NodeMarker node in nodes)
             {
-                returnValues.Add(node3D.Value);
+                returnValues.Add(node.Value);
             }
             return returnValues.ToArray();
         }

@@ -66,7 +66,7 @@ namespace OpenGLCanvas2DProps.HUDs
             RenderService.RenderOrthoQuad(TopLeft + halfSize, Size - new SizeF(Padding * 2.0f, Padding * 2.0f), BackgroundColor);
             var x = TopLeft.X + Padding;
             var dx = (Size.Width - 2.0f * Padding) / 255.0f;
-            var base_y = TopLeft.Y + Size.Height - Padding;
+            var baseY = TopLeft.Y + Size.Height - Padding;
             var dy = Size.Height - 2.0f * Padding;
             for (var i = 0; i < 256; i++)
             {
@@ -74,7 +74,7 @@ namespace OpenGLCanvas2DProps.HUDs
                 if (i < 51) color = CanvasUtils.MixColors(Color.Blue, LineColor, i / 50.0f);
                 else if (i == 255) color = Color.Red;
                 var value = (float)(_histogram[i]) / _histogramMax * dy;
-                RenderService.RenderLine(new PointF(x, base_y), new PointF(x, base_y - value), color, dx, false);
+                RenderService.RenderLine(new PointF(x, baseY), new PointF(x, baseY - value), color, dx, false);
                 x += dx;
             }
         }

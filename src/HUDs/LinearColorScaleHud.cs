@@ -335,17 +335,17 @@ namespace OpenGLCanvas2DProps.HUDs
 				var startX = Position.X + HorizontalOffsetSigned - scaleHalfSize.Width;
 				var labelTopY = Position.Y - scaleHalfSize.Height - _backgroundSize.Height * 0.5f - 2f;
 				var labelBottomY = Position.Y + scaleHalfSize.Height + _backgroundSize.Height * 0.5f - 2f;
-				var labelPosOnTope = true;
+				var labelPosOnTop = true;
 
 				for (float divider = 0; Math.Round(divider) <= NumColors; divider += _labelStep)
 				{
 					var labelOffsetX = (float)Math.Round(divider) * labelOffset;
 					var scaleOffsetRatioX = labelOffsetX / scaleSize.Width;
 					var num = MinValue * (1 - scaleOffsetRatioX) + MaxValue * scaleOffsetRatioX;
-					var position = new PointF(startX + labelOffsetX, labelPosOnTope ? labelBottomY : labelTopY);
+					var position = new PointF(startX + labelOffsetX, labelPosOnTop ? labelBottomY : labelTopY);
 					var size = RenderService.GetTextSize(DefaultFontType, num.ToString("F3"));
 					RenderService.RenderCenteredHudText(DefaultFontType, num.ToString("F3"), position, LabelColor, size);
-					labelPosOnTope = !labelPosOnTope;
+					labelPosOnTop = !labelPosOnTop;
 				}
 			}
 		}

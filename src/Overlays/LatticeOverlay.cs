@@ -385,8 +385,8 @@ namespace OpenGLCanvas2DProps.Overlays
 
             // render values along x axis
             float zoomFactor = UserInteractive.RenderingSettings.ZoomFactor;
-            PointF prevXLabelPos = PointF.Empty;
-            SizeF prevXLabelSize = SizeF.Empty;
+            PointF prevLabelPos = PointF.Empty;
+            SizeF prevLabelSize = SizeF.Empty;
             SizeF separatorSize = RenderService.GetTextSize(DefaultFontType, "O");
             for (int i = 0; i < _xPhysicalCoords.Length; i++)
             {
@@ -400,11 +400,11 @@ namespace OpenGLCanvas2DProps.Overlays
                     float value = _xPhysicalCoords[i];
                     string labelString = value.ToString("F3");
                     SizeF labelSize = RenderService.GetTextSize(DefaultFontType, labelString);
-                    if (prevXLabelPos != PointF.Empty && prevXLabelSize != SizeF.Empty)
+                    if (prevLabelPos != PointF.Empty && prevLabelSize != SizeF.Empty)
                     { // estimate degree of overlap
-                        PointF diff = new PointF(Math.Abs(point.Value.X - prevXLabelPos.X) * (1.0f / zoomFactor),
-                            Math.Abs(point.Value.Y - prevXLabelPos.Y) * (1.0f / zoomFactor));
-                        if (diff.X < prevXLabelSize.Width + separatorSize.Width && diff.Y < prevXLabelSize.Height + 4.0f)
+                        PointF diff = new PointF(Math.Abs(point.Value.X - prevLabelPos.X) * (1.0f / zoomFactor),
+                            Math.Abs(point.Value.Y - prevLabelPos.Y) * (1.0f / zoomFactor));
+                        if (diff.X < prevLabelSize.Width + separatorSize.Width && diff.Y < prevLabelSize.Height + 4.0f)
                         { // overlap, skip this label
                             continue;
                         }
@@ -413,14 +413,14 @@ namespace OpenGLCanvas2DProps.Overlays
                         point.Value, labelSize, 0.0f, true);
                     RenderService.RenderTextWithBackground(DefaultFontType, labelString, labelPos, TextColor,
                         labelSize);
-                    prevXLabelPos = point.Value;
-                    prevXLabelSize = labelSize;
+                    prevLabelPos = point.Value;
+                    prevLabelSize = labelSize;
                 }
             }
 
             // render values along y axis
-            prevXLabelPos = PointF.Empty;
-            prevXLabelSize = SizeF.Empty;
+            prevLabelPos = PointF.Empty;
+            prevLabelSize = SizeF.Empty;
             for (int i = 0; i < _yPhysicalCoords.Length; i++)
             {
                 if (i == _xAxisIndex || _ySkipIndices.Contains(i))
@@ -433,11 +433,11 @@ namespace OpenGLCanvas2DProps.Overlays
                     float value = _yPhysicalCoords[i];
                     string labelString = value.ToString("F3");
                     SizeF labelSize = RenderService.GetTextSize(DefaultFontType, labelString);
-                    if (prevXLabelPos != PointF.Empty && prevXLabelSize != SizeF.Empty)
+                    if (prevLabelPos != PointF.Empty && prevLabelSize != SizeF.Empty)
                     { // estimate degree of overlap
-                        PointF diff = new PointF(Math.Abs(point.Value.X - prevXLabelPos.X) * (1.0f / zoomFactor),
-                            Math.Abs(point.Value.Y - prevXLabelPos.Y) * (1.0f / zoomFactor));
-                        if (diff.X <= prevXLabelSize.Width + separatorSize.Width && diff.Y <= prevXLabelSize.Height + 4.0f)
+                        PointF diff = new PointF(Math.Abs(point.Value.X - prevLabelPos.X) * (1.0f / zoomFactor),
+                            Math.Abs(point.Value.Y - prevLabelPos.Y) * (1.0f / zoomFactor));
+                        if (diff.X <= prevLabelSize.Width + separatorSize.Width && diff.Y <= prevLabelSize.Height + 4.0f)
                         { // overlap, skip this label
                             continue;
                         }
@@ -446,8 +446,8 @@ namespace OpenGLCanvas2DProps.Overlays
                         point.Value, labelSize, 0.0f, true);
                     RenderService.RenderTextWithBackground(DefaultFontType, labelString, labelPos, TextColor,
                         labelSize);
-                    prevXLabelPos = point.Value;
-                    prevXLabelSize = labelSize;
+                    prevLabelPos = point.Value;
+                    prevLabelSize = labelSize;
                 }
             }
         }

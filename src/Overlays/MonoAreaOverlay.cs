@@ -82,9 +82,9 @@ namespace OpenGLCanvas2DProps.Overlays
             }
             switch (_hitComponent)
             {
-                case NodeMarker cm:
-                    cm.Position = e.Location;
-                    OnNodeMoved(_hitPolygonIndex, _coloredPolygons[_hitPolygonIndex].Nodes.IndexOf(cm));
+                case NodeMarker marker:
+                    marker.Position = e.Location;
+                    OnNodeMoved(_hitPolygonIndex, _coloredPolygons[_hitPolygonIndex].Nodes.IndexOf(marker));
                     break;
                 case PolygonComponent component:
                     if (component.Nodes.Any(item => !item.IsValid)) return;
@@ -112,9 +112,9 @@ namespace OpenGLCanvas2DProps.Overlays
             if (_hitComponent != null)
             {
                 if (!(_hitComponent is ValuedPolygon)) UserInteractive.MovementLock = null;
-                if (_hitComponent is MarkerComponent cm)
+                if (_hitComponent is MarkerComponent marker)
                 {
-                    cm.Grabbed = false;
+                    marker.Grabbed = false;
                     UserInteractive.RefreshWindow();
                 }
                 _hitComponent = null;
@@ -130,9 +130,9 @@ namespace OpenGLCanvas2DProps.Overlays
             if (hitComponent != null)
             {
                 UserInteractive.SelectionLock = this;
-                if (hitComponent is NodeMarker cm)
+                if (hitComponent is NodeMarker marker)
                 {
-                    OnNodeSelected(e, polygonId, _coloredPolygons[polygonId].Nodes.IndexOf(cm));
+                    OnNodeSelected(e, polygonId, _coloredPolygons[polygonId].Nodes.IndexOf(marker));
                 }
                 else
                 {
