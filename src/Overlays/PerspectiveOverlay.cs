@@ -48,7 +48,7 @@ namespace OpenGLCanvas2DProps.Overlays
             set
             {
                 _quad.SecondaryLineColor = value;
-                _quad[3].MarkerColor = value;
+                _quad[MarkerQuad.MarkerXyIndex].MarkerColor = value;
             }
         }
 

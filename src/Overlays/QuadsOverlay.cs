@@ -185,10 +185,10 @@ namespace OpenGLCanvas2DProps.Overlays
         {
             return _quads
                 .Where(quad =>
-                    (quad[0] == marker
-                    || quad[1] == marker
-                    || quad[2] == marker
-                    || quad[3] == marker))
+                    (quad[MarkerQuad.Marker0Index] == marker
+                    || quad[MarkerQuad.MarkerXIndex] == marker
+                    || quad[MarkerQuad.MarkerYIndex] == marker
+                    || quad[MarkerQuad.MarkerXyIndex] == marker))
                 .ToArray();
         }
 
@@ -225,7 +225,8 @@ namespace OpenGLCanvas2DProps.Overlays
 
             var quad = _quads[quadId];
             MarkerMoved.Invoke(this,
-                new QuadChangedEventArgs(quadId, quad[0].Position, quad[1].Position, quad[2].Position, quad[3].Position));
+                new QuadChangedEventArgs(quadId, quad[MarkerQuad.Marker0Index].Position, quad[MarkerQuad.MarkerXIndex].Position,
+                    quad[MarkerQuad.MarkerYIndex].Position, quad[MarkerQuad.MarkerXyIndex].Position));
         }
 
         public event EventHandler<QuadRotatedEventArgs> QuadRotated;
